@@ -218,3 +218,51 @@ uint VxCAN_RxMsgCount(byte VxCANPort, unsigned short *MsgCount) {
     *MsgCount = ports[VxCANPort - 1].count;
     return VxCAN_NoError;
 }
+
+uint VxCAN_CANStatus(byte VxCANPort, uint *ModuleStatus, uint *CANChipStatus) {
+    if (open_port(VxCANPort)) return ERR_VxCANPortError;
+    const Port *p = &ports[VxCANPort - 1];
+    *ModuleStatus = 0;
+    /* SJA1000 status bits: receive buffer holds frames, data overrun, transmit buffer free, transmission complete */
+    *CANChipStatus = (p->count > 0) | p->overrun << 1 | 4 | 8;
+    return VxCAN_NoError;
+}
+
+uint VxCAN_ClearRxBuffer(byte VxCANPort) {
+    if (open_port(VxCANPort)) return ERR_VxCANPortError;
+    pthread_mutex_lock(&lock);
+    ports[VxCANPort - 1].count = ports[VxCANPort - 1].overrun = 0;
+    pthread_mutex_unlock(&lock);
+    return VxCAN_NoError;
+}
+
+uint VxCAN_ClearTxBuffer(byte VxCANPort) { return open_port(VxCANPort); }
+
+uint VxCAN_ResetCAN(byte VxCANPort) { return VxCAN_ClearTxBuffer(VxCANPort) ? ERR_VxCANPortError : VxCAN_ClearRxBuffer(VxCANPort); }
+
+uint VxCAN_EnableSystemLog(byte VxCANPort, byte IsEnable) {
+    if (open_port(VxCANPort)) return ERR_VxCANPortError;
+    ports[VxCANPort - 1].syslog = IsEnable;
+    return VxCAN_NoError;
+}
+
+uint VxCAN_dwIPToBYTEArray(uint dwIP, byte *IPArray) {
+    for (int i = 0; i < 4; i++) IPArray[i] = dwIP >> (24 - 8 * i);
+    return VxCAN_NoError;
+}
+
+uint VxCAN_BYTEArrayTodwIP(const byte *IPArray, uint *dwIP) {
+    *dwIP = (uint)IPArray[0] << 24 | IPArray[1] << 16 | IPArray[2] << 8 | IPArray[3];
+    return VxCAN_NoError;
+}
+
+uint VxCAN_GetErrorString(uint ErrorCode, char *ErrorDescriptionStr) {
+    static const struct { uint code; const char *text; } errors[] = {
+        {VxCAN_NoError, "No error"}, {ERR_CANIN_EMPTY, "Receive buffer is empty"}, {ERR_InvalidSetting, "Invalid setting"},
+        {ERR_VxCANPortError, "Port not found or not open"}, {SetGroupError, "Group send setting error"}};
+    const char *text = "Unknown error code";
+    for (int i = 0; i < 5; i++)
+        if (errors[i].code == ErrorCode) text = errors[i].text;
+    strcpy(ErrorDescriptionStr, text);
+    return VxCAN_NoError;
+}

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 using static VxCAN_DotNET.VxCAN_DotNET;
@@ -38,6 +40,18 @@ public class VxCANTests
     {
         VxCAN_SearchCANModule();
         foreach (byte port in ports) Assert.Equal(VxCAN_NoError, VxCAN_OpenCAN(port, BR125K));
+    }
+
+    static void InTempFolder(Action test)
+    {
+        string current = Directory.GetCurrentDirectory(), folder = Directory.CreateTempSubdirectory().FullName;
+        Directory.SetCurrentDirectory(folder);
+        try { test(); }
+        finally
+        {
+            Directory.SetCurrentDirectory(current);
+            Directory.Delete(folder, true);
+        }
     }
 
     [Fact]
@@ -112,5 +126,74 @@ public class VxCANTests
         Assert.Equal(VxCAN_NoError, Receive(2));
         Assert.Equal((0x12u, 1), (id, rtr));
         Assert.Equal(ERR_CANIN_EMPTY, Receive(2));
+    }
+
+    [Fact]
+    public void SendAndReceiveWithALogFile() => InTempFolder(() =>
+    {
+        OpenPorts(1, 2);
+        Assert.Equal(VxCAN_NoError, VxCAN_Send_And_Log(1, 0x5A, 0, 0, 2, new byte[] { 0xAB, 0xCD }, "can.txt"));
+        Assert.Equal(ERR_VxCANPortError, VxCAN_Send_And_Log(3, 0x5B, 0, 0, 0, data, "can.txt"));
+        Assert.Equal(VxCAN_NoError, VxCAN_Receive_And_Log(2, ref id, ref mode, ref rtr, ref len, data, ref time, "can.txt"));
+        Assert.Equal(ERR_CANIN_EMPTY, VxCAN_Receive_And_Log(2, ref id, ref mode, ref rtr, ref len, data, ref time, "can.txt"));
+        string[] lines = File.ReadAllLines("can.txt");
+        Assert.Equal(2, lines.Length);
+        Assert.EndsWith(" Tx 1 5A 0 0 2 AB CD", lines[0]);
+        Assert.EndsWith(" Rx 2 5A 0 0 2 AB CD", lines[1]);
+    });
+
+    [Fact]
+    public void StatusOverrunResetAndClearing()
+    {
+        OpenPorts(1, 2);
+        uint module = 9, chip = 0;
+        for (int i = 0; i < 1001; i++) VxCAN_Send(1, 1, 0, 0, 0, data);
+        Assert.Equal(VxCAN_NoError, VxCAN_CANStatus(2, ref module, ref chip));
+        Assert.Equal((1000, 0u, 15u), (Waiting(2), module, chip));
+        Assert.Equal(VxCAN_NoError, VxCAN_ClearRxBuffer(2));
+        VxCAN_CANStatus(2, ref module, ref chip);
+        Assert.Equal((0, 12u), (Waiting(2), chip));
+        VxCAN_Send(1, 1, 0, 0, 0, data);
+        Assert.Equal(VxCAN_NoError, VxCAN_ClearTxBuffer(2));
+        Assert.Equal(VxCAN_NoError, VxCAN_ResetCAN(2));
+        Assert.Equal(0, Waiting(2));
+        Assert.Equal(ERR_VxCANPortError, VxCAN_ResetCAN(3));
+        Assert.Equal(ERR_VxCANPortError, VxCAN_CANStatus(3, ref module, ref chip));
+    }
+
+    [Fact]
+    public void SystemLogWhileEnabled() => InTempFolder(() =>
+    {
+        OpenPorts(1, 2);
+        Assert.Equal(VxCAN_NoError, VxCAN_EnableSystemLog(1, 1));
+        VxCAN_Send(1, 0x21, 0, 0, 0, data);
+        VxCAN_EnableSystemLog(1, 0);
+        VxCAN_Send(1, 0x22, 0, 0, 0, data);
+        Assert.EndsWith(" Tx 1 21 0 0 0", Assert.Single(File.ReadAllLines("VxCAN_SystemLog.txt")));
+        Assert.Equal(ERR_VxCANPortError, VxCAN_EnableSystemLog(3, 1));
+    });
+
+    [Fact]
+    public void ConvertsIPAddresses()
+    {
+        byte[] ip = new byte[4];
+        uint dwIP = 0;
+        Assert.Equal(VxCAN_NoError, VxCAN_dwIPToBYTEArray(0x0A0B0C0D, ip));
+        Assert.Equal(new byte[] { 10, 11, 12, 13 }, ip);
+        Assert.Equal(VxCAN_NoError, VxCAN_BYTEArrayTodwIP(new byte[] { 192, 168, 1, 2 }, ref dwIP));
+        Assert.Equal(0xC0A80102u, dwIP);
+    }
+
+    [Fact]
+    public void DescribesErrorCodes()
+    {
+        char[] text = new char[32];
+        foreach (uint code in new[] { VxCAN_NoError, ERR_CANIN_EMPTY, ERR_InvalidSetting, ERR_VxCANPortError, SetGroupError })
+        {
+            Assert.Equal(VxCAN_NoError, VxCAN_GetErrorString(code, text));
+            Assert.NotEqual("Unknown error code", Text(text));
+        }
+        VxCAN_GetErrorString(ERR_CANIN_FULL, text);
+        Assert.Equal("Unknown error code", Text(text));
     }
 }
