@@ -3,11 +3,11 @@ using static VxCAN_DotNET.VxCAN_DotNET;
 
 VxCAN_SearchCANModule();
 byte total = 0;
-uint[] nameIds = new uint[32], ids = new uint[32], comBaudRates = new uint[32];
-string[] names = new string[32], versions = new string[32];
-for (int i = 0; i < 32; i++) names[i] = versions[i] = new string(' ', 32);
-byte[] localPorts = new byte[32];
-VxCAN_TotalCANPort(ref total, nameIds, ids, comBaudRates, names, versions, localPorts);
+uint[] nameIds = new uint[8], ids = new uint[8];
+string[] names = new string[8], versions = new string[8];
+for (int i = 0; i < 8; i++) names[i] = versions[i] = new string(' ', 32);
+byte[] localPorts = new byte[8];
+VxCAN_TotalCANPort(ref total, nameIds, ids, new uint[8], names, versions, localPorts);
 for (int i = 0; i < total; i++)
     Console.WriteLine($"VxCAN port {i + 1}: {(CAN_MODULENAME)nameIds[i]}, ID {ids[i]}, local port {localPorts[i]}");
 
@@ -21,7 +21,6 @@ byte mode = 0, rtr = 0, len = 0;
 byte[] data = new byte[8];
 double time = 0;
 while (VxCAN_Receive(2, ref id, ref mode, ref rtr, ref len, data, ref time) == VxCAN_NoError)
-    Console.WriteLine($"Port 2 received ID 0x{id:X} mode {mode} RTR {rtr} data {BitConverter.ToString(data, 0, len)} at {time:F1} ms");
-
+    Console.WriteLine($"Port 2 received ID 0x{id:X}, data {BitConverter.ToString(data, 0, len)}");
 VxCAN_CloseCAN(1);
 VxCAN_CloseCAN(2);
